@@ -163,7 +163,6 @@ namespace Warp
             // 
             this.addressBox.Location = new System.Drawing.Point(159, 7);
             this.addressBox.Name = "addressBox";
-            this.addressBox.PlaceholderText = "enter a valid URL or Google search query";
             this.addressBox.Size = new System.Drawing.Size(830, 23);
             this.addressBox.TabIndex = 9;
             this.addressBox.Text = "enter a valid URL or Google search query";
