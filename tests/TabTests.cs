@@ -108,7 +108,7 @@ namespace Tests
             Click(tab, "labelReload");
             Until(() => Requests("/second") == 3);
             Click(tab, "labelRestore");
-            Assert.Equal(On(() => Screen.PrimaryScreen.WorkingArea.Size), On(() => tab.Size));
+            Until(() => tab.Size == Screen.PrimaryScreen.WorkingArea.Size);
             Click(tab, "labelMinimize");
             Assert.False(On(() => tab.Visible));
             Click(tab, "labelExit");
@@ -153,7 +153,7 @@ namespace Tests
         {
             var tab = Open(Page("/frame", "Frame"), "Frame");
             On(() => tab.ClientSize = new Size(500, 400));
-            Assert.Equal(new Rectangle(2, 35, 496, 363), On(() => Field<WebView2>(tab, "web").Bounds));
+            Until(() => Field<WebView2>(tab, "web").Bounds == new Rectangle(2, 35, 496, 363));
             var bitmap = new Bitmap(500, 400);
             using (var graphics = Graphics.FromImage(bitmap))
             {
