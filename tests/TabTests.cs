@@ -197,6 +197,7 @@ namespace Tests
             return control;
         }
 
+        // A plain socket: under the test host, Mono's HttpListener left the first request of a run unanswered.
         void Serve()
         {
             while (true)
