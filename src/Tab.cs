@@ -18,6 +18,7 @@ namespace Warp
 
             [JsonProperty("args")] public List<string> Args { get; set; }
         }
+        readonly string origin;
         public Tab(string url, string title)
         {
             InitializeComponent();
@@ -32,6 +33,7 @@ namespace Warp
             web.NavigationStarting += BeforeWebLoad;
             web.NavigationCompleted += AfterWebLoad;
             web.Source = new UriBuilder(url).Uri;
+            origin = web.Source.GetLeftPart(UriPartial.Authority);
             BringToFront();
             InitializeAsync();
         }
@@ -73,7 +75,7 @@ namespace Warp
         {
 
 
-            SetTabTitle();
+            await SetTabTitle();
             SetTabIcon();
         }
 
@@ -82,7 +84,7 @@ namespace Warp
 
 
         }
-        private async void SetTabTitle()
+        private async Task SetTabTitle()
         {
             var result = await web.CoreWebView2.ExecuteScriptAsync("document.title");
             result = JsonConvert.DeserializeObject<string>(result);
@@ -105,18 +107,31 @@ namespace Warp
                         const blob = await response.blob();
                      
                             const reader = new FileReader();
-                            reader.onloadend = () => localStorage.setItem(""icon"",reader.result);
-                            reader.onerror = () => localStorage.setItem(""icon"",null);
-                            await reader.readAsDataURL(blob);
+                            await new Promise(loaded => {
+                            reader.onloadend = () => loaded(localStorage.setItem(""icon"",reader.result));
+                            reader.onerror = () => loaded(localStorage.setItem(""icon"",null));
+                            reader.readAsDataURL(blob);
+                            });
                       
                     } catch (error) {
                         return null; // Return a default icon data URL or path
                     }
             }
-            getIcon();
+            getIcon().then(() => chrome.webview.postMessage(""favicon""));
 
 ";
+            var written = new TaskCompletionSource<bool>();
+            EventHandler<CoreWebView2WebMessageReceivedEventArgs> iconWritten = (sender, args) =>
+            {
+                if (args.TryGetWebMessageAsString() == "favicon")
+                {
+                    written.TrySetResult(true);
+                }
+            };
+            web.CoreWebView2.WebMessageReceived += iconWritten;
             await web.ExecuteScriptAsync(iconScript);
+            await written.Task;
+            web.CoreWebView2.WebMessageReceived -= iconWritten;
 
             var readIconScript = @"     
 
@@ -129,7 +144,15 @@ namespace Warp
                 byte[] imageBytes = Convert.FromBase64String(icon.Split(',')[1]);
                 using (var ms = new MemoryStream(imageBytes))
                 {
-                    Image bitmapSrc = Image.FromStream(ms);
+                    Image bitmapSrc;
+                    try
+                    {
+                        bitmapSrc = Image.FromStream(ms);
+                    }
+                    catch (ArgumentException)
+                    {
+                        return;
+                    }
                     Bitmap bitmap = new Bitmap(bitmapSrc);
                     IntPtr Hicon = bitmap.GetHicon();
 
@@ -141,10 +164,13 @@ namespace Warp
                         g.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
                         g.DrawIcon(icon2, 0, 0);
                     }
-                    Icon = icon2;
+                    Icon = (Icon)icon2.Clone();
+                    bitmapSrc.Dispose();
                     bitmapSrc = icon2.ToBitmap();
+                    faviconPicture.Image?.Dispose();
                     faviconPicture.Image = bitmapSrc;
                     DestroyIcon(Hicon);
+                    bitmap.Dispose();
                 }
             }
         
@@ -152,6 +178,10 @@ namespace Warp
 
         void HandleMessage(object sender, CoreWebView2WebMessageReceivedEventArgs args)
         {
+            if (new Uri(args.Source).GetLeftPart(UriPartial.Authority) != origin)
+            {
+                return;
+            }
             string message = args.TryGetWebMessageAsString();
             if (message.StartsWith("http"))
             {
@@ -209,7 +239,7 @@ namespace Warp
         {
             System.Media.SystemSounds.Exclamation.Play();
         }
-        void Minimize() { Hide(); }
+        void Minimize() { WindowState = FormWindowState.Minimized; }
 
         void Restore()
         {
@@ -302,7 +332,7 @@ namespace Warp
                     message.Result = (IntPtr)15;
 
                 //  titlebar area is still draggable
-                Point point = new Point(message.LParam.ToInt32());
+                Point point = new Point(unchecked((int)(long)message.LParam));
                 point = PointToClient(point);
 
                if (point.Y < caption && point.Y > border)

@@ -72,12 +72,21 @@ namespace Tests
             Until(() => Requests("/m.png") == 1);
             Script(tab, "send('icon')");
             Until(() => Requests("/m.png") == 2);
+            var states = new Dictionary<string, (bool Visible, FormWindowState State)>();
+            On(() => Field<WebView2>(tab, "web").CoreWebView2.WebMessageReceived += (sender, args) => states[args.TryGetWebMessageAsString()] = (tab.Visible, State(tab)));
             Script(tab, "send('minimize')");
-            Until(() => !tab.Visible);
             Script(tab, "send('restore')");
-            Until(() => tab.Visible);
+            Until(() => states.ContainsKey("restore"));
+            Assert.Equal((true, FormWindowState.Minimized), states["minimize"]);
+            Assert.Equal((true, FormWindowState.Maximized), states["restore"]);
             Script(tab, "send('fullscreen')");
             Until(() => tab.Size == Screen.PrimaryScreen.WorkingArea.Size);
+            On(() => Field<WebView2>(tab, "web").CoreWebView2.Navigate(Page("/foreign", "Foreign").Replace("127.0.0.1", "localhost")));
+            Until(() => tab.Text == "Foreign");
+            Script(tab, "chrome.webview.postMessage('close')");
+            Assert.False(On(() => tab.IsDisposed));
+            Click(tab, "labelBack");
+            Until(() => tab.Text == "Messages");
             Script(tab, "send('close')");
             Until(() => tab.IsDisposed);
         }
@@ -109,8 +118,11 @@ namespace Tests
             Until(() => Requests("/second") == 3);
             Click(tab, "labelRestore");
             Until(() => tab.Size == Screen.PrimaryScreen.WorkingArea.Size);
-            Click(tab, "labelMinimize");
-            Assert.False(On(() => tab.Visible));
+            Assert.Equal((true, FormWindowState.Minimized), On(() =>
+            {
+                Click(tab, "labelMinimize");
+                return (tab.Visible, State(tab));
+            }));
             Click(tab, "labelExit");
             Assert.True(On(() => tab.IsDisposed));
         }
@@ -306,6 +318,13 @@ namespace Tests
                 typeof(Tab).GetMethod("WndProc", hidden).Invoke(tab, message);
                 return (int)((Message)message[0]).Result;
             });
+        }
+
+        // Mono reads WindowState back from the X server, where no window manager minimizes or maximizes,
+        // and keeps what it read; until then, this field holds the state that the form asked for.
+        static FormWindowState State(Tab tab)
+        {
+            return (FormWindowState)typeof(Form).GetField("window_state", hidden).GetValue(tab);
         }
 
         static T Field<T>(Tab tab, string name)

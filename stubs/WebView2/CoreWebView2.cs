@@ -42,7 +42,6 @@ namespace Microsoft.Web.WebView2.Core
         readonly WinForms.WebView2 view;
         readonly SynchronizationContext context = SynchronizationContext.Current;
         readonly List<Uri> history = new List<Uri>();
-        List<Task> pending = new List<Task>();
         int current = -1;
         IDocument document;
         Engine engine;
@@ -144,7 +143,7 @@ namespace Microsoft.Web.WebView2.Core
             engine.SetValue("window", engine.Global);
             engine.SetValue("document", document);
             engine.SetValue("console", new { log = new Action<object>(Console.WriteLine) });
-            engine.Invoke(engine.Evaluate(browser), new Host(this, storages[origin]));
+            engine.Invoke(engine.Evaluate(browser), new Host(this, storages[origin], address.AbsoluteUri));
         }
 
         Task<HttpResponseMessage> Get(Uri address)
@@ -156,7 +155,7 @@ namespace Microsoft.Web.WebView2.Core
 
         public async Task<string> ExecuteScriptAsync(string javaScript)
         {
-            var started = pending = new List<Task>();
+            await Task.Yield();
             string json;
             try
             {
@@ -167,12 +166,6 @@ namespace Microsoft.Web.WebView2.Core
             {
                 Console.WriteLine(error.Message);
                 json = "null";
-            }
-            while (started.Count > 0)
-            {
-                var task = started[0];
-                started.RemoveAt(0);
-                await task;
             }
             return json;
         }
@@ -212,24 +205,26 @@ namespace Microsoft.Web.WebView2.Core
         class Host
         {
             readonly CoreWebView2 core;
+            readonly string source;
 
-            public Host(CoreWebView2 core, Storage localStorage)
+            public Host(CoreWebView2 core, Storage localStorage, string source)
             {
                 this.core = core;
                 LocalStorage = localStorage;
+                this.source = source;
             }
 
             public Storage LocalStorage { get; }
 
             public void PostMessage(string message)
             {
-                core.context.Post(_ => core.WebMessageReceived?.Invoke(core, new CoreWebView2WebMessageReceivedEventArgs(message)), null);
+                core.context.Post(_ => core.WebMessageReceived?.Invoke(core, new CoreWebView2WebMessageReceivedEventArgs(message, source)), null);
             }
 
             public JsValue Fetch(string url)
             {
                 var promise = core.engine.Advanced.RegisterPromise();
-                core.pending.Add(core.Fetch(core.engine, new Uri(core.view.Source, url), promise));
+                _ = core.Fetch(core.engine, new Uri(core.view.Source, url), promise);
                 return promise.Promise;
             }
         }
@@ -306,10 +301,13 @@ namespace Microsoft.Web.WebView2.Core
     {
         readonly string message;
 
-        internal CoreWebView2WebMessageReceivedEventArgs(string message)
+        internal CoreWebView2WebMessageReceivedEventArgs(string message, string source)
         {
             this.message = message;
+            Source = source;
         }
+
+        public string Source { get; }
 
         public string TryGetWebMessageAsString()
         {
