@@ -288,10 +288,10 @@ namespace Warp
             e.Graphics.FillRectangle(Brushes.Black, rc);
         }
 
-        Rectangle Top { get { return new Rectangle(0, 0, ClientSize.Width, border); } }
-        Rectangle Left { get { return new Rectangle(0, 0, border, ClientSize.Height); } }
-        Rectangle Bottom { get { return new Rectangle(0, ClientSize.Height- border, ClientSize.Width, border); } }
-        Rectangle Right { get { return new Rectangle(ClientSize.Width - border, 0,  border, ClientSize.Height); } }
+        Rectangle TopEdge { get { return new Rectangle(0, 0, ClientSize.Width, border); } }
+        Rectangle LeftEdge { get { return new Rectangle(0, 0, border, ClientSize.Height); } }
+        Rectangle BottomEdge { get { return new Rectangle(0, ClientSize.Height- border, ClientSize.Width, border); } }
+        Rectangle RightEdge { get { return new Rectangle(ClientSize.Width - border, 0,  border, ClientSize.Height); } }
         Rectangle TopLeft { get { return new Rectangle(0, 0, border, border); } }
         Rectangle TopRight { get { return new Rectangle(ClientSize.Width - border, 0, border, border); } }
         Rectangle BottomLeft { get { return new Rectangle(0, ClientSize.Height - border, border, border); } }
@@ -319,16 +319,16 @@ namespace Warp
                 else if (BottomRight.Contains(mouseCoord))
                     message.Result = (IntPtr)17;
                 // Locate top edge
-                else if (Top.Contains(mouseCoord))
+                else if (TopEdge.Contains(mouseCoord))
                     message.Result = (IntPtr)12;
                 // Locate left edge
-                else if (Left.Contains(mouseCoord))
+                else if (LeftEdge.Contains(mouseCoord))
                     message.Result = (IntPtr)10;
                 // Locate right edge
-                else if (Right.Contains(mouseCoord))
+                else if (RightEdge.Contains(mouseCoord))
                     message.Result = (IntPtr)11;
                 // Locate bottom edge
-                else if (Bottom.Contains(mouseCoord))
+                else if (BottomEdge.Contains(mouseCoord))
                     message.Result = (IntPtr)15;
 
                 //  titlebar area is still draggable
