@@ -46,12 +46,10 @@ namespace Warp
             web.CoreWebView2.Settings.UserAgent =
                 "Mozilla / 5.0(Linux; Android 14; LM - Q710(FGN)) AppleWebKit / 537.36(KHTML, like Gecko) Chrome / 121.0.6167.178 Mobile Safari/ 537.36";
 
-            web.CoreWebView2.ContextMenuRequested += (e, @as) =>
+            web.CoreWebView2.ContextMenuRequested += (menuSender, menuArgs) =>
             {
                 
-                var menuItems = @as.MenuItems;
-                var target = @as.ContextMenuTarget;
-                var kind = target.Kind;
+                var menuItems = menuArgs.MenuItems;
 
                
                 for (int i = 0; i < menuItems.Count; i++)

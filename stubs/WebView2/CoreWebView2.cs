@@ -315,20 +315,6 @@ namespace Microsoft.Web.WebView2.Core
         }
     }
 
-    public enum CoreWebView2ContextMenuTargetKind
-    {
-        Page,
-        Image,
-        SelectedText,
-        Audio,
-        Video
-    }
-
-    public class CoreWebView2ContextMenuTarget
-    {
-        public CoreWebView2ContextMenuTargetKind Kind { get; internal set; }
-    }
-
     public class CoreWebView2ContextMenuItem
     {
         internal readonly Action action;
@@ -348,7 +334,5 @@ namespace Microsoft.Web.WebView2.Core
     public class CoreWebView2ContextMenuRequestedEventArgs : EventArgs
     {
         public IList<CoreWebView2ContextMenuItem> MenuItems { get; } = new List<CoreWebView2ContextMenuItem>();
-
-        public CoreWebView2ContextMenuTarget ContextMenuTarget { get; } = new CoreWebView2ContextMenuTarget();
     }
 }
