@@ -381,7 +381,7 @@ namespace Warp
         private void addressBox_KeyPress(object sender, KeyPressEventArgs e)
         {
             
-            if(e.KeyChar == 13)
+            if(e.KeyChar == (char)Keys.Enter)
             {
                 var address = addressBox.Text;
                 Uri uriResult;
@@ -404,7 +404,7 @@ namespace Warp
                 e.Handled = true;
             } else
             {
-                if(e.KeyChar == 27)
+                if(e.KeyChar == (char)Keys.Escape)
                 {
                     addressBox.Hide();
                     e.Handled = true;
