@@ -1,7 +1,6 @@
 using System.Runtime.InteropServices;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json;
-using Application = System.Windows.Forms.Application;
 
 namespace Warp
 {
