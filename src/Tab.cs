@@ -153,17 +153,17 @@ namespace Warp
                     Bitmap bitmap = new Bitmap(bitmapSrc);
                     IntPtr Hicon = bitmap.GetHicon();
 
-                    Icon icon2 = Icon.FromHandle(Hicon);
+                    Icon favicon = Icon.FromHandle(Hicon);
                     using (Graphics g = Graphics.FromImage(bitmap))
                     {
                         g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
                         g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
                         g.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
-                        g.DrawIcon(icon2, 0, 0);
+                        g.DrawIcon(favicon, 0, 0);
                     }
-                    Icon = (Icon)icon2.Clone();
+                    Icon = (Icon)favicon.Clone();
                     bitmapSrc.Dispose();
-                    bitmapSrc = icon2.ToBitmap();
+                    bitmapSrc = favicon.ToBitmap();
                     faviconPicture.Image?.Dispose();
                     faviconPicture.Image = bitmapSrc;
                     DestroyIcon(Hicon);
